@@ -15,6 +15,15 @@ public class RigaPosizione {
 	public bool player;
 	public CarController carController;
 }
+
+[System.Serializable]
+public class RigaRisultato {
+	public int posizione;
+	public string nomeAuto;
+	public string nomePilota;
+	public string tempoMigliorGiro;
+	public string tempoTotale;
+}
 	
 public class PistaController : MonoBehaviour {
 

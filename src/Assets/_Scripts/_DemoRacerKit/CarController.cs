@@ -2,6 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
+[System.Serializable]
+public class ComportamentoSuperfice
+{
+    public string tagSuperfice;
+    public float fattoreGrip;
+}
+
 /**
     <summary>
         Project:    		DemoRacerKit
