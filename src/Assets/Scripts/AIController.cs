@@ -365,8 +365,6 @@ public class AIController : MonoBehaviour
         float percVelocitaCurva = Mathf.InverseLerp(0, velocitaCurvaDefault, kmh);
         float percVelocitaMassima = Mathf.InverseLerp(0, velocitaMassimaDefault, kmh);
 
-        // Inizializzazione freni
-        frenata = false;
 
 		// Set Minimo Soglie Angoli
 	    float sogliaMinAngolo = 0.2f;
