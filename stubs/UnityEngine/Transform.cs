@@ -30,8 +30,8 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            Vector3 p = position;
-            Quaternion r = rotation;
+            Vector3 p = worldPositionStays ? position : default;
+            Quaternion r = worldPositionStays ? rotation : default;
             Detach();
             above = parent;
             if (parent is null) { if (!gameObject.destroyed) Host.roots.Add(gameObject); }
