@@ -14,14 +14,14 @@ public class AltriTests
 
         giornoNotte.oraDelGiorno = 0.875f;
         Gioco.Frames(1);
-        Assert.Equal("20:07", giornoNotte.orologioText.text);
+        Assert.Equal("21:00", giornoNotte.orologioText.text);
         Assert.Equal(0, giornoNotte.sole.intensity);
         Gioco.Frames(8);
         Assert.All(fanali, f => Assert.True(f.enabled));
 
         giornoNotte.oraDelGiorno = 0.5f;
         Gioco.Frames(1);
-        Assert.Equal("11:30", giornoNotte.orologioText.text);
+        Assert.Equal("12:00", giornoNotte.orologioText.text);
         Assert.Equal(1, giornoNotte.sole.intensity);
         Assert.Equal(Color.white, RenderSettings.ambientLight);
         Gioco.Frames(8);

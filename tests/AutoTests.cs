@@ -31,9 +31,17 @@ public class AutoTests
         Gioco.Frames(1);
         Assert.Equal(auto.frontForwardGripDefault, auto.wheelColliderADx.forwardFriction.stiffness, 4);
 
-        auto.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
+        Rigidbody corpo = auto.GetComponent<Rigidbody>();
+        corpo.velocity = new Vector3(0, 0, 10);
         Gioco.Frames(1);
         Assert.Equal(auto.downForce * 100, auto.downForceApplicata, 3);
+        Assert.Equal(-auto.downForceApplicata, Vector3.Dot(corpo.GetAccumulatedForce(), auto.transform.up), 3);
+
+        // alla velocità massima il motore non spinge più
+        Host.SetButton("Freno", false);
+        corpo.velocity = auto.transform.forward * auto.maxSpeed * 1.1f;
+        Gioco.Frames(1);
+        Assert.Equal(0, auto.wheelColliderADx.motorTorque);
 
         // ribaltata per tre secondi torna in pista
         auto.transform.rotation = Quaternion.Euler(0, 0, 180);
@@ -56,10 +64,29 @@ public class AutoTests
         Assert.InRange(auto.horizontalInput, 0.9f, 1.05f);
         Assert.False(auto.brakeInput);
 
-        Gioco.Ostacolo(auto.transform.position + new Vector3(0, 0.5f, 7), 2);
+        GameObject masso = Gioco.Ostacolo(auto.transform.position + new Vector3(0, 0.5f, 7), 2);
         Gioco.Frames(1);
         Assert.Equal("O", ai.sensoreFC);
         Assert.True(auto.brakeInput);
+
+        // la faccia del masso vista dall'auto: la stessa scena girata di 180 gradi dà lo stesso sterzo
+        masso.transform.rotation = Quaternion.Euler(0, 30, 0);
+        Gioco.Frames(1);
+        float sterzo = ai.horizontalInputSensori;
+        Assert.NotEqual(0, sterzo);
+        auto.transform.rotation = Quaternion.Euler(0, 180, 0);
+        masso.transform.position = auto.transform.position + new Vector3(0, 0.5f, -7);
+        masso.transform.rotation = Quaternion.Euler(0, 210, 0);
+        Gioco.Frames(1);
+        Assert.Equal(sterzo, ai.horizontalInputSensori);
+
+        // senza pista non ci sono waypoints: i sensori frenano lo stesso
+        CarController fuori = Gioco.FuoriGara(Gioco.Trova<PistaController>("PistaController").listaAuto[0]);
+        Assert.Empty(fuori.waypoints);
+        Gioco.Ostacolo(fuori.transform.position + new Vector3(0, 0.5f, 7), 2);
+        Gioco.Frames(1);
+        Assert.True(fuori.brakeInput);
+        Assert.Equal(0, fuori.verticalInput);
     }
 
     [Fact]
@@ -117,6 +144,12 @@ public class AutoTests
         auto.transform.position = Gioco.Avversario.transform.position + new Vector3(0, 0.75f, 0);
         Gioco.Frames(1);
         Assert.True(audio.impactSoundAudio.isPlaying);
+
+        // un'auto fuori dalla gara, senza PistaController, ha il suo motore
+        CarController fuori = Gioco.FuoriGara(Gioco.Trova<PistaController>("PistaController").listaAuto[0]);
+        fuori.GetComponent<Rigidbody>().velocity = fuori.transform.forward * 5;
+        Gioco.Frames(1);
+        Assert.Equal(2, fuori.marcia);
     }
 
     [Fact]
@@ -149,6 +182,16 @@ public class AutoTests
         fondo.tag = "Ice";
         Gioco.Frames(2);
         Assert.Equal(16, skidmarks.contaSegni);
+
+        // senza Skidmarks nella scena la ruota scivola e suona lo stesso; quella del giocatore trova il suo suono
+        GameObject prefab = Gioco.Trova<PistaController>("PistaController").listaAuto[0];
+        prefab.transform.Find("Ruote/ruota_adx").gameObject.tag = "Player";
+        CarController fuori = Gioco.FuoriGara(prefab);
+        WheelAlignment ruotaFuori = fuori.transform.Find("Ruote/ruota_adx").GetComponent<WheelAlignment>();
+        Assert.Equal(0, ruotaFuori.wheelSlipAudio.dopplerLevel);
+        fuori.GetComponent<Rigidbody>().velocity = fuori.transform.right * 5;
+        Gioco.Frames(1);
+        Assert.True(ruotaFuori.wheelSlipAudio.isPlaying);
     }
 
     [Fact]

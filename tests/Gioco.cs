@@ -89,6 +89,16 @@ static class Gioco
         return fondo;
     }
 
+    // Un'auto del prefab messa nel menu, dove non ci sono né PistaController né Skidmarks, su un fondo d'asfalto
+    public static CarController FuoriGara(GameObject prefab)
+    {
+        Carica("MainMenu");
+        CarController auto = null;
+        SenzaEccezioni(() => auto = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity, null).GetComponent<CarController>());
+        Fondo(auto, "Asphalt");
+        return auto;
+    }
+
     public static GameObject Ostacolo(Vector3 posizione, float lato)
     {
         var ostacolo = new GameObject("masso") { tag = "Ostacolo" };

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -31,12 +30,13 @@ public class MenuTests
         menu.SelezionaAuto();
         Gioco.Secondi(1.1f);
         Assert.True(!menu.panelStart.activeSelf && menu.panelSelAuto.activeSelf && !menu.panelSelPista.activeSelf);
-        Assert.InRange(Vector3.Distance(menu.mainCamera.transform.position, menu.posCameraSelAuto.position), 0, 0.2f);
+        Assert.Equal(menu.posCameraSelAuto.position, menu.mainCamera.transform.position);
 
         menu.SelezionaPista();
         Gioco.Secondi(1.1f);
         Assert.True(!menu.panelStart.activeSelf && !menu.panelSelAuto.activeSelf && menu.panelSelPista.activeSelf);
-        Assert.InRange(Vector3.Distance(menu.mainCamera.transform.position, menu.posCameraSelPista.position), 0, 7);
+        Assert.Equal(menu.posCameraSelPista.position, menu.mainCamera.transform.position);
+        Assert.Equal(menu.posCameraSelPista.rotation, menu.mainCamera.transform.rotation);
     }
 
     [Fact]
@@ -80,11 +80,13 @@ public class MenuTests
         menu.GeneraPistaDaSeme();
         Assert.Equal(pista, Pista.GetWaypoints());
 
-        // il campo vuoto non è controllato: Unity scrive l'eccezione e il menu resta com'era
+        // il campo vuoto vale come seme 0: una pista nuova, con il suo seme nel campo e salvato
         menu.inputNuovoSeme.text = "";
-        Assert.Throws<FormatException>(menu.GeneraPistaDaSeme);
-        Assert.Equal(12345, PlayerPrefs.GetInt("semePista"));
-        Assert.Equal(pista, Pista.GetWaypoints());
+        menu.GeneraPistaDaSeme();
+        int seme = PlayerPrefs.GetInt("semePista");
+        Assert.NotEqual(0, seme);
+        Assert.Equal(seme, Pista.semeGenerazione);
+        Assert.Equal(seme.ToString(), menu.inputNuovoSeme.text);
     }
 
     [Fact]

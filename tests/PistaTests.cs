@@ -42,5 +42,9 @@ public class PistaTests
         }
         Assert.All(anello, t => Assert.Matches("^(Rettilineo|Curva)", t.Find("model_strada").GetComponent<MeshFilter>().sharedMesh.name));
         Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Ostacolo"));
+
+        // per il debug una pista sbagliata resta com'è: i pezzi fuori dall'anello non entrano nell'ordine
+        pista.debugStradeSbagliate = true;
+        Assert.Equal(7, pista.GeneraPistaRandom(7));
     }
 }

@@ -504,9 +504,9 @@ public class PistaController : MonoBehaviour {
 				c++;
 			}
 
-			if(this.indiceAutoAttiva==-1)
+			if(indiceAutoDaAttivarePlayer==-1)
 			{
-				this.indiceAutoAttiva=Random.Range(0, this.autoInGara.Count-1);
+				this.indiceAutoAttiva=Random.Range(0, this.autoInGara.Count);
 			}
 		}		
 	}

@@ -295,7 +295,7 @@ public class PistaTiles : MonoBehaviour
             {
 
                 float colonnaOffsettata = offsetScaleColonne + colonna / colonne * scalaPerlinTemperatura;
-                float rigaOffsettata = offsetScaleRighe + riga / righe * scalaPerlinAltezza;
+                float rigaOffsettata = offsetScaleRighe + riga / righe * scalaPerlinTemperatura;
 
                 float perlin = Mathf.PerlinNoise(randomOffsetPerlin + rigaOffsettata,
                     randomOffsetPerlin + colonnaOffsettata);
@@ -320,7 +320,7 @@ public class PistaTiles : MonoBehaviour
             {
 
                 float colonnaOffsettata = offsetScaleColonne + colonna / colonne * scalaPerlinPrecipitazioni;
-                float rigaOffsettata = offsetScaleRighe + riga / righe * scalaPerlinAltezza;
+                float rigaOffsettata = offsetScaleRighe + riga / righe * scalaPerlinPrecipitazioni;
 
                 float perlin = Mathf.PerlinNoise(randomOffsetPerlin + rigaOffsettata,
                     randomOffsetPerlin + colonnaOffsettata);
@@ -869,7 +869,7 @@ public class PistaTiles : MonoBehaviour
             for (colonna = 0; colonna < colonne; colonna++)
             {
 
-                float colonnaOffsettata = offsetScaleColonne + colonna / colonne * scalaPerlinVegetazione;
+                float colonnaOffsettata = offsetScaleColonne + colonna / colonne * scalaPerlinAbitazioni;
                 float rigaOffsettata = offsetScaleRighe + riga / righe * scalaPerlinAbitazioni;
 
                 float perlin = Mathf.PerlinNoise(randomOffsetPerlin + rigaOffsettata,
@@ -1209,7 +1209,7 @@ public class PistaTiles : MonoBehaviour
 
                 if (tile.strada == true && tile.sezioneStrada == false)
                 {
-                    if (tile.rettilineo == true || tile.curva == true)
+                    if ((tile.rettilineo == true || tile.curva == true) && tile.ordineStrada > 0)
                     {
                         tempOrd.Add(tile.ordineStrada, tile);
                     }

@@ -34,7 +34,7 @@ public class TileView : MonoBehaviour
 
         //fanno parte dell'anello i pezzi di strada che CreaElementiAI ordina
         ordineStrada = -1;
-        if (suStrada && (tile.rettilineo || tile.curva))
+        if (suStrada && (tile.rettilineo || tile.curva) && tile.ordineStrada > 0)
         {
             ordineStrada = tile.ordineStrada;
         }

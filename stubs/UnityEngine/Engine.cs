@@ -49,7 +49,11 @@ namespace UnityEngine
             Broadcast(null);
             if (Time.timeScale > 0)
             {
-                foreach (Rigidbody body in Components().OfType<Rigidbody>()) body.torque = Vector3.zero;
+                foreach (Rigidbody body in Components().OfType<Rigidbody>())
+                {
+                    body.force = Vector3.zero;
+                    body.torque = Vector3.zero;
+                }
                 Broadcast("FixedUpdate");
                 Physics.Step();
             }

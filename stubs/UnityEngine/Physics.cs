@@ -11,13 +11,14 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public Vector3 centerOfMass;
-        [NonSerialized] internal Vector3 torque;
+        [NonSerialized] internal Vector3 force, torque;
         [NonSerialized] internal HashSet<Collider> inside = new HashSet<Collider>();
 
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { }
+        public void AddForceAtPosition(Vector3 force, Vector3 position) => this.force += force;
         public void AddTorque(Vector3 torque) => this.torque += torque;
 
-        // The torque added since the last physics step began; it moves nothing.
+        // The force and the torque added since the last physics step began; they move nothing.
+        public Vector3 GetAccumulatedForce() => force;
         public Vector3 GetAccumulatedTorque() => torque;
 
         internal static Rigidbody Above(Component c)

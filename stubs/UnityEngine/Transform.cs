@@ -100,6 +100,7 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
+        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public void Rotate(float xAngle, float yAngle, float zAngle)
             => localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);

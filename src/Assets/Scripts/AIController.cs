@@ -59,7 +59,7 @@ public class AIController : MonoBehaviour
         // Carico riferimenti a CarController, Rigidbody, PistaController
         carController = transform.GetComponent<CarController>();
         carRigidBody = transform.GetComponent<Rigidbody>();
-        pistaController = GameObject.Find("PistaController").transform.GetComponent<PistaController>();
+        pistaController = GameObject.Find("PistaController")?.transform.GetComponent<PistaController>();
 
         // Carico waypoints da pista
         carController.CaricaWaypointsDaPista();
@@ -262,7 +262,7 @@ public class AIController : MonoBehaviour
                 attivaSensori = true;
 
                 // Se la normale punta verso sinistra allora devo girare a destra
-                if (hit.normal.x < 0)
+                if (transform.InverseTransformDirection(hit.normal).x < 0)
                 {
                     horizontalInputSensori = -0.5f;
                 }
@@ -281,7 +281,7 @@ public class AIController : MonoBehaviour
                     attivaSensori = true;
 
                     // Se la normale punta verso sinistra allora devo girare a destra
-                    if (hit.normal.x < 0)
+                    if (transform.InverseTransformDirection(hit.normal).x < 0)
                     {
                         horizontalInputSensori = -0.25f;
                     }
@@ -339,6 +339,12 @@ public class AIController : MonoBehaviour
 
     private void SetGasFrenataFromWaypoints()
     {
+        if (waypoints.Count == 0)
+        {
+            verticalInput = 0f;
+            return;
+        }
+
         // Vector to Target (two points)
         Vector3 vettoreWaypoint1 = transform.InverseTransformPoint(new Vector3(waypoints[indiceWaypointSuccessivo1].x, transform.position.y, waypoints[indiceWaypointSuccessivo1].z));
         float direzioneWaypoint1 = (vettoreWaypoint1.x / vettoreWaypoint1.magnitude);

@@ -36,7 +36,7 @@ public class AudioController : MonoBehaviour
     void Start()
     {
         // Carico riferimento esplicito a PistaController
-        pistaController = GameObject.Find("PistaController").transform.GetComponent<PistaController>();
+        pistaController = GameObject.Find("PistaController")?.transform.GetComponent<PistaController>();
 
         // Carico riferimenti auto
         myRigidbody = transform.GetComponent<Rigidbody>();

@@ -73,7 +73,7 @@ public class GiornoNotteController : MonoBehaviour {
 	}
 
 	public void UpdateOra() {
-		ore = 23 * oraDelGiorno;
+		ore = 24 * oraDelGiorno;
 		minuti = 60 * (ore - Mathf.Floor(ore));
 
 		if (orologioText != null) {

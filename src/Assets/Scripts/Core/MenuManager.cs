@@ -111,9 +111,9 @@ public class MenuManager : MonoBehaviour {
 
 	public void GeneraPistaDaSeme() {
 
-		int semeInput = int.Parse(inputNuovoSeme.textComponent.text);
+		int.TryParse(inputNuovoSeme.textComponent.text, out int semeInput);
 
-		pistaTiles.GeneraPistaRandom(semeInput, grandezzaPista, varietaPista);
+		semeInput = pistaTiles.GeneraPistaRandom(semeInput, grandezzaPista, varietaPista);
 
 		PlayerPrefs.SetInt("semePista", semeInput);
 
@@ -220,5 +220,8 @@ public class MenuManager : MonoBehaviour {
 			yield return new WaitForEndOfFrame();
 			elapsedTime += Time.deltaTime;
 		}
+
+		mainCamera.transform.position = endPosition;
+		mainCamera.transform.rotation = endRotation;
 	}
 }

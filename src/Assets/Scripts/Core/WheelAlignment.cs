@@ -65,13 +65,6 @@ public class WheelAlignment : MonoBehaviour {
 
 	private void Awake() {
 		
-		if (transform.gameObject.tag == "Player") {
-			wheelSlipAudio.dopplerLevel = 0f;
-			fattoreWheelSlipSound = 1f;
-		} else {
-			fattoreWheelSlipSound = 0.5f;
-		}
-		
 		// Bisogna estrarre l'id del Wheelslip Audio in base al nome del GameObject a cui è assegnato
 		if (wheelSlipAudio == null) {
 			switch (transform.name) {
@@ -94,6 +87,15 @@ public class WheelAlignment : MonoBehaviour {
 			}
 		}
 
+		if (transform.gameObject.tag == "Player") {
+			if (wheelSlipAudio != null) {
+				wheelSlipAudio.dopplerLevel = 0f;
+			}
+			fattoreWheelSlipSound = 1f;
+		} else {
+			fattoreWheelSlipSound = 0.5f;
+		}
+		
 		if (correspondingCollider == null) {
 			switch (transform.name) {
 				case "ruota_adx":
@@ -199,7 +201,7 @@ public class WheelAlignment : MonoBehaviour {
 				}
 
 				if (slide) {
-					if (CorrespondingGroundHit.collider != null && tipoSuperfice != "Water" && tipoSuperfice != "Ice") {
+					if (skidmarks != null && CorrespondingGroundHit.collider != null && tipoSuperfice != "Water" && tipoSuperfice != "Ice") {
 						Vector3 skidPos = CorrespondingGroundHit.point + myRigidbody.velocity * (Time.fixedDeltaTime);
 						float skidmarkOpacity = Mathf.InverseLerp(0f, myCarController.maxSpeed, myCarController.speed) / 2f;
 
@@ -292,7 +294,7 @@ public class WheelAlignment : MonoBehaviour {
 						}
 					}
 				}
-			} else {
+			} else if (wheelSlipAudio != null) {
 				wheelSlipAudio.volume = 0f;
 				wheelSlipAudio.Stop();
 			}

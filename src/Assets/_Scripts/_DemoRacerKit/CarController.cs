@@ -238,7 +238,7 @@ public class CarController : MonoBehaviour
 
     void Start()
     {
-        pistaController = GameObject.Find("PistaController").transform.GetComponent<PistaController>();
+        pistaController = GameObject.Find("PistaController")?.transform.GetComponent<PistaController>();
         Physics.defaultSolverIterations = 24;
         carRigidBody = GetComponent<Rigidbody>();
         myAIController = transform.GetComponent<AIController>();
@@ -268,6 +268,7 @@ public class CarController : MonoBehaviour
     public void CaricaWaypointsDaPista()
     {
         float scostamento = 3.5f;
+        waypoints.Clear();
         if (pistaController)
         {
             foreach (var waypoint in pistaController.waypoints)
@@ -327,7 +328,7 @@ public class CarController : MonoBehaviour
     void ApplicaDownForce()
     {
         downForceApplicata = downForce * carRigidBody.velocity.sqrMagnitude;
-        carRigidBody.AddForceAtPosition(downForceApplicata * transform.up, transform.position);
+        carRigidBody.AddForceAtPosition(downForceApplicata * -transform.up, transform.position);
     }
 
     /// <summary>
@@ -406,11 +407,15 @@ public class CarController : MonoBehaviour
                 Respawn(-1);
             }
         }
+        else
+        {
+            conteggioRibaltamento = 0;
+        }
     }
 
     void CheckMotor()
     {
-        if (speedKmh <= maxSpeedKmh)
+        if (speedKmh < maxSpeedKmh)
         {
             if (marcia < 0)
             {
