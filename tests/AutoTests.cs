@@ -81,7 +81,7 @@ public class AutoTests
         Assert.Equal(sterzo, ai.horizontalInputSensori);
 
         // senza pista non ci sono waypoints: i sensori frenano lo stesso
-        CarController fuori = Gioco.FuoriGara(Gioco.Trova<PistaController>("PistaController").listaAuto[0]);
+        CarController fuori = Gioco.FuoriGara();
         Assert.Empty(fuori.waypoints);
         Gioco.Ostacolo(fuori.transform.position + new Vector3(0, 0.5f, 7), 2);
         Gioco.Frames(1);
@@ -146,7 +146,7 @@ public class AutoTests
         Assert.True(audio.impactSoundAudio.isPlaying);
 
         // un'auto fuori dalla gara, senza PistaController, ha il suo motore
-        CarController fuori = Gioco.FuoriGara(Gioco.Trova<PistaController>("PistaController").listaAuto[0]);
+        CarController fuori = Gioco.FuoriGara();
         fuori.GetComponent<Rigidbody>().velocity = fuori.transform.forward * 5;
         Gioco.Frames(1);
         Assert.Equal(2, fuori.marcia);
@@ -184,9 +184,8 @@ public class AutoTests
         Assert.Equal(16, skidmarks.contaSegni);
 
         // senza Skidmarks nella scena la ruota scivola e suona lo stesso; quella del giocatore trova il suo suono
-        GameObject prefab = Gioco.Trova<PistaController>("PistaController").listaAuto[0];
-        prefab.transform.Find("Ruote/ruota_adx").gameObject.tag = "Player";
-        CarController fuori = Gioco.FuoriGara(prefab);
+        Gioco.Trova<PistaController>("PistaController").listaAuto[0].transform.Find("Ruote/ruota_adx").gameObject.tag = "Player";
+        CarController fuori = Gioco.FuoriGara();
         WheelAlignment ruotaFuori = fuori.transform.Find("Ruote/ruota_adx").GetComponent<WheelAlignment>();
         Assert.Equal(0, ruotaFuori.wheelSlipAudio.dopplerLevel);
         fuori.GetComponent<Rigidbody>().velocity = fuori.transform.right * 5;

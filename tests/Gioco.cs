@@ -89,9 +89,10 @@ static class Gioco
         return fondo;
     }
 
-    // Un'auto del prefab messa nel menu, dove non ci sono né PistaController né Skidmarks, su un fondo d'asfalto
-    public static CarController FuoriGara(GameObject prefab)
+    // La prima auto della gara messa nel menu, dove non ci sono né PistaController né Skidmarks, su un fondo d'asfalto
+    public static CarController FuoriGara()
     {
+        GameObject prefab = Trova<PistaController>("PistaController").listaAuto[0];
         Carica("MainMenu");
         CarController auto = null;
         SenzaEccezioni(() => auto = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity, null).GetComponent<CarController>());
