@@ -192,6 +192,7 @@ namespace UnityEngine
 
         public void StartCoroutine(IEnumerator routine) => Host.StartRoutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Host.routines.RemoveAll(r => r.body == routine);
+        public void StopAllCoroutines() => Host.routines.RemoveAll(r => r.owner == this);
     }
 
     public sealed class WaitForSeconds

@@ -79,6 +79,7 @@ public class MenuManager : MonoBehaviour {
 		panelSelAuto.SetActive(true); // Visualizzo il pannelloSelectAuto
 		panelSelPista.SetActive(false);
 
+		StopAllCoroutines();
 		StartCoroutine(MuoviCamera(posCameraSelAuto, 1f));
 	}
 
@@ -89,6 +90,7 @@ public class MenuManager : MonoBehaviour {
 
 		panelSelPista.SetActive(true); // Visualizzo il pannelloSelectPista
 
+		StopAllCoroutines();
 		StartCoroutine(MuoviCamera(posCameraSelPista, 1f));
 	}
 
