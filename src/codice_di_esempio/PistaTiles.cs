@@ -89,7 +89,7 @@ public class PistaTiles : MonoBehaviour
 
     public void GeneraPistaRandomDaMenu()
     {
-        int synResult = GeneraPistaRandom();
+        GeneraPistaRandom();
     }
 
     public int GeneraPistaRandom(int _semeGenerazione = 0, GrandezzaPista _grandezzaPista = GrandezzaPista.Random, VarietaPista _varietaPista = VarietaPista.Random, bool riposizionaPista = true)
@@ -502,71 +502,71 @@ public class PistaTiles : MonoBehaviour
 
         //trovata partenza, inizia ad orientarsi
 
-        int r4RigaCorrente = rigaStrada;
-        int r5ColonnaCorrente = colonnaStrada;
-        int r6OrdineCorrente = 0;
-        string r7DirezioneCorrente = string.Empty;
+        int rigaCorrente = rigaStrada;
+        int colonnaCorrente = colonnaStrada;
+        int ordineCorrente = 0;
+        string direzioneCorrente = string.Empty;
 
         if (tiles[rigaStrada, colonnaStrada].rotazione_strada == 0f)
         {
-            r7DirezioneCorrente = "n";
+            direzioneCorrente = "n";
         }
 
         if (tiles[rigaStrada, colonnaStrada].rotazione_strada == 90f)
         {
-            r7DirezioneCorrente = "e";
+            direzioneCorrente = "e";
         }
 
-        tiles[r4RigaCorrente, r5ColonnaCorrente].ordineStrada = r6OrdineCorrente;
-        tiles[r4RigaCorrente, r5ColonnaCorrente].direzione_strada = r7DirezioneCorrente;
+        tiles[rigaCorrente, colonnaCorrente].ordineStrada = ordineCorrente;
+        tiles[rigaCorrente, colonnaCorrente].direzione_strada = direzioneCorrente;
 
         //da questo punto in poi troverà tutti i punti della strada in ordine dal primo -> ultimo
         bool errore = false;
         do
         {
 
-            switch (r7DirezioneCorrente)
+            switch (direzioneCorrente)
             {
                 case "n":
-                    r4RigaCorrente++;
+                    rigaCorrente++;
                     break;
                 case "e":
-                    r5ColonnaCorrente++;
+                    colonnaCorrente++;
                     break;
                 case "s":
-                    r4RigaCorrente--;
+                    rigaCorrente--;
                     break;
                 case "o":
-                    r5ColonnaCorrente--;
+                    colonnaCorrente--;
                     break;
             }
 
             //durante il ciclo fai dei check per verificare se può andare avanti (finire l'anello o no)
 
-            if (r4RigaCorrente > 0 &&
-                r4RigaCorrente < righe &&
-                r5ColonnaCorrente > 0 &&
-                r5ColonnaCorrente < colonne)
+            if (rigaCorrente > 0 &&
+                rigaCorrente < righe &&
+                colonnaCorrente > 0 &&
+                colonnaCorrente < colonne)
             {
-                if (tiles[r4RigaCorrente, r5ColonnaCorrente].ordineStrada == 1)
+                if (tiles[rigaCorrente, colonnaCorrente].ordineStrada == 1)
                 {
-                    r6OrdineCorrente++;
+                    ordineCorrente++;
                     errore = true;
                 }
                 else
                 {
                     Tile t;
                     int precessoreStrada = 0;
-                    switch (r7DirezioneCorrente)
+                    switch (direzioneCorrente)
                     {
                         case "n":
-                            if (r4RigaCorrente > 0 &&
-                                r5ColonnaCorrente > 0 &&
-                                r4RigaCorrente < righe - 1 &&
-                                r5ColonnaCorrente < colonne - 1)
+                            if (rigaCorrente > 0 &&
+                                colonnaCorrente > 0 &&
+                                rigaCorrente < righe - 1 &&
+                                colonnaCorrente < colonne - 1)
                             {
 
-                                t = tiles[r4RigaCorrente, r5ColonnaCorrente - 1];
+                                t = tiles[rigaCorrente, colonnaCorrente - 1];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -575,7 +575,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente + 1, r5ColonnaCorrente];
+                                t = tiles[rigaCorrente + 1, colonnaCorrente];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -585,7 +585,7 @@ public class PistaTiles : MonoBehaviour
 
                                 }
 
-                                t = tiles[r4RigaCorrente, r5ColonnaCorrente + 1];
+                                t = tiles[rigaCorrente, colonnaCorrente + 1];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -597,13 +597,13 @@ public class PistaTiles : MonoBehaviour
 
                             break;
                         case "e":
-                            if (r4RigaCorrente > 0 &&
-                                r5ColonnaCorrente > 0 &&
-                                r4RigaCorrente < righe - 1 &&
-                                r5ColonnaCorrente < colonne - 1)
+                            if (rigaCorrente > 0 &&
+                                colonnaCorrente > 0 &&
+                                rigaCorrente < righe - 1 &&
+                                colonnaCorrente < colonne - 1)
                             {
 
-                                t = tiles[r4RigaCorrente + 1, r5ColonnaCorrente];
+                                t = tiles[rigaCorrente + 1, colonnaCorrente];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -612,7 +612,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente, r5ColonnaCorrente + 1];
+                                t = tiles[rigaCorrente, colonnaCorrente + 1];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -621,7 +621,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente - 1, r5ColonnaCorrente];
+                                t = tiles[rigaCorrente - 1, colonnaCorrente];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -632,13 +632,13 @@ public class PistaTiles : MonoBehaviour
                             }
                             break;
                         case "s":
-                            if (r4RigaCorrente > 0 &&
-                                r5ColonnaCorrente > 0 &&
-                                r4RigaCorrente < righe - 1 &&
-                                r5ColonnaCorrente < colonne - 1)
+                            if (rigaCorrente > 0 &&
+                                colonnaCorrente > 0 &&
+                                rigaCorrente < righe - 1 &&
+                                colonnaCorrente < colonne - 1)
                             {
 
-                                t = tiles[r4RigaCorrente, r5ColonnaCorrente + 1];
+                                t = tiles[rigaCorrente, colonnaCorrente + 1];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -647,7 +647,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente - 1, r5ColonnaCorrente];
+                                t = tiles[rigaCorrente - 1, colonnaCorrente];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -656,7 +656,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente, r5ColonnaCorrente - 1];
+                                t = tiles[rigaCorrente, colonnaCorrente - 1];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -668,13 +668,13 @@ public class PistaTiles : MonoBehaviour
 
                             break;
                         case "o":
-                            if (r4RigaCorrente > 0 &&
-                                r5ColonnaCorrente > 0 &&
-                                r4RigaCorrente < righe - 1 &&
-                                r5ColonnaCorrente < colonne - 1)
+                            if (rigaCorrente > 0 &&
+                                colonnaCorrente > 0 &&
+                                rigaCorrente < righe - 1 &&
+                                colonnaCorrente < colonne - 1)
                             {
 
-                                t = tiles[r4RigaCorrente - 1, r5ColonnaCorrente];
+                                t = tiles[rigaCorrente - 1, colonnaCorrente];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -683,7 +683,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente, r5ColonnaCorrente - 1];
+                                t = tiles[rigaCorrente, colonnaCorrente - 1];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -692,7 +692,7 @@ public class PistaTiles : MonoBehaviour
                                     }
                                 }
 
-                                t = tiles[r4RigaCorrente + 1, r5ColonnaCorrente];
+                                t = tiles[rigaCorrente + 1, colonnaCorrente];
                                 if (t.strada == true)
                                 {
                                     if (t.sezioneStrada == false)
@@ -706,111 +706,111 @@ public class PistaTiles : MonoBehaviour
 
                     if (precessoreStrada == 3)
                     {
-                        tiles[r4RigaCorrente, r5ColonnaCorrente].incrocio = true;
+                        tiles[rigaCorrente, colonnaCorrente].incrocio = true;
                     }
 
-                    if (tiles[r4RigaCorrente, r5ColonnaCorrente].rettilineo == true)
+                    if (tiles[rigaCorrente, colonnaCorrente].rettilineo == true)
                     {
-                        r6OrdineCorrente++;
-                        tiles[r4RigaCorrente, r5ColonnaCorrente].ordineStrada = r6OrdineCorrente;
-                        tiles[r4RigaCorrente, r5ColonnaCorrente].direzione_strada = r7DirezioneCorrente;
+                        ordineCorrente++;
+                        tiles[rigaCorrente, colonnaCorrente].ordineStrada = ordineCorrente;
+                        tiles[rigaCorrente, colonnaCorrente].direzione_strada = direzioneCorrente;
                     }
                     else
                     {
-                        if (tiles[r4RigaCorrente, r5ColonnaCorrente].incrocio == true)
+                        if (tiles[rigaCorrente, colonnaCorrente].incrocio == true)
                         {
-                            tiles[r4RigaCorrente, r5ColonnaCorrente].ordineStrada = 0;
-                            tiles[r4RigaCorrente, r5ColonnaCorrente].direzione_strada = r7DirezioneCorrente;
+                            tiles[rigaCorrente, colonnaCorrente].ordineStrada = 0;
+                            tiles[rigaCorrente, colonnaCorrente].direzione_strada = direzioneCorrente;
                         }
                         else
                         {
-                            r6OrdineCorrente++;
-                            tiles[r4RigaCorrente, r5ColonnaCorrente].ordineStrada = r6OrdineCorrente;
-                            tiles[r4RigaCorrente, r5ColonnaCorrente].direzione_strada = r7DirezioneCorrente;
+                            ordineCorrente++;
+                            tiles[rigaCorrente, colonnaCorrente].ordineStrada = ordineCorrente;
+                            tiles[rigaCorrente, colonnaCorrente].direzione_strada = direzioneCorrente;
 
                             //non è neppure un incrocio, bisogna trovare l'orientazione della curva
 
-                            tiles[r4RigaCorrente, r5ColonnaCorrente].curva = false;
-                            switch (r7DirezioneCorrente)
+                            tiles[rigaCorrente, colonnaCorrente].curva = false;
+                            switch (direzioneCorrente)
                             {
                                 case "n":
-                                    t = tiles[r4RigaCorrente, r5ColonnaCorrente + 1];
+                                    t = tiles[rigaCorrente, colonnaCorrente + 1];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "e";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 180;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "e";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 180;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
-                                    t = tiles[r4RigaCorrente, r5ColonnaCorrente - 1];
+                                    t = tiles[rigaCorrente, colonnaCorrente - 1];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "o";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 270;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "o";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 270;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
                                     break;
 
                                 case "e":
-                                    t = tiles[r4RigaCorrente + 1, r5ColonnaCorrente];
+                                    t = tiles[rigaCorrente + 1, colonnaCorrente];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "n";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 0;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "n";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 0;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
-                                    t = tiles[r4RigaCorrente - 1, r5ColonnaCorrente];
+                                    t = tiles[rigaCorrente - 1, colonnaCorrente];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "s";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 270;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "s";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 270;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
                                     break;
                                 case "s":
-                                    t = tiles[r4RigaCorrente, r5ColonnaCorrente + 1];
+                                    t = tiles[rigaCorrente, colonnaCorrente + 1];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "e";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 90;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "e";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 90;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
-                                    t = tiles[r4RigaCorrente, r5ColonnaCorrente - 1];
+                                    t = tiles[rigaCorrente, colonnaCorrente - 1];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "o";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 0;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "o";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 0;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
                                     break;
                                 case "o":
-                                    t = tiles[r4RigaCorrente + 1, r5ColonnaCorrente];
+                                    t = tiles[rigaCorrente + 1, colonnaCorrente];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "n";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 90;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "n";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 90;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
-                                    t = tiles[r4RigaCorrente - 1, r5ColonnaCorrente];
+                                    t = tiles[rigaCorrente - 1, colonnaCorrente];
 
                                     if (t.strada == true && t.ordineStrada == 0 && t.sezioneStrada == false)
                                     {
-                                        r7DirezioneCorrente = "s";
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].rotazione_strada = 180;
-                                        tiles[r4RigaCorrente, r5ColonnaCorrente].curva = true;
+                                        direzioneCorrente = "s";
+                                        tiles[rigaCorrente, colonnaCorrente].rotazione_strada = 180;
+                                        tiles[rigaCorrente, colonnaCorrente].curva = true;
                                     }
 
                                     break;
