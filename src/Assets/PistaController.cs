@@ -824,11 +824,11 @@ public class PistaController : MonoBehaviour {
 
 	public void UpdateGrigliaRisultati()
 	{
-		Transform grigliaPosizioni=this.risultatiPanel.transform.Find("righeRisultato");
+		Transform grigliaRisultati=this.risultatiPanel.transform.Find("righeRisultato");
 		
-		if(grigliaPosizioni)
+		if(grigliaRisultati)
 		{
-			foreach (Transform child in grigliaPosizioni)
+			foreach (Transform child in grigliaRisultati)
 			{
 				Destroy(child.gameObject);				
 			}
@@ -836,19 +836,19 @@ public class PistaController : MonoBehaviour {
 			foreach (RigaRisultato riga in this.risultatiGara)
 			{
 				
-				GameObject riP= Instantiate (rigaRisultatoPrefab, grigliaPosizioni);
+				GameObject rigaGO= Instantiate (rigaRisultatoPrefab, grigliaRisultati);
 						
-				Text posizioneText=(Text) riP.transform.Find("Posizione").GetComponent<Text>();
+				Text posizioneText=rigaGO.transform.Find("Posizione").GetComponent<Text>();
 				posizioneText.text=riga.posizione.ToString();
 
-				Text nomeText=(Text) riP.transform.Find("Nome").GetComponent<Text>();
+				Text nomeText=rigaGO.transform.Find("Nome").GetComponent<Text>();
 				nomeText.text=riga.nomePilota + " (" + riga.nomeAuto + ")";
 
-				Text t2=(Text) riP.transform.Find("tempoMigliore").GetComponent<Text>();
-				t2.text=riga.tempoMigliorGiro;
+				Text tempoMiglioreText=rigaGO.transform.Find("tempoMigliore").GetComponent<Text>();
+				tempoMiglioreText.text=riga.tempoMigliorGiro;
 
-				Text t3=(Text) riP.transform.Find("tempoTotale").GetComponent<Text>();
-				t3.text=riga.tempoTotale;
+				Text tempoTotaleText=rigaGO.transform.Find("tempoTotale").GetComponent<Text>();
+				tempoTotaleText.text=riga.tempoTotale;
 			}
 		}
 	} 
@@ -867,9 +867,9 @@ public class PistaController : MonoBehaviour {
 			
 			foreach (RigaPosizione riga in this.posizioniGara)
 			{				
-				GameObject riP= Instantiate (this.rigaPosizionePrefab, this.righePosizioni);
+				GameObject rigaGO= Instantiate (this.rigaPosizionePrefab, this.righePosizioni);
 				
-				Text uiText=(Text) riP.transform.Find("testo").GetComponent<Text>();
+				Text uiText=rigaGO.transform.Find("testo").GetComponent<Text>();
 				uiText.text=cont.ToString()+ ". " + riga.nomeAuto;
 				
 				if(riga.carController.garaConclusa)
