@@ -402,8 +402,8 @@ public class PistaController : MonoBehaviour {
 					prefabScelto=this.listaAuto[Random.Range(0, this.listaAuto.Count)].name;
 				}
 
-				AIController ai1;
-				CarController cc1;
+				AIController aiController;
+				CarController carController;
 				GameObject autoCreata;
 				
 				if(c==indiceAutoDaAttivarePlayer)
@@ -433,10 +433,10 @@ public class PistaController : MonoBehaviour {
 					
 					autoCreata.tag="Player";
 					
-					ai1=autoCreata.transform.GetComponent<AIController>();
-					cc1=autoCreata.transform.GetComponent<CarController>();
-					ai1.enabled=false;
-					cc1.nomePilota="Player";
+					aiController=autoCreata.transform.GetComponent<AIController>();
+					carController=autoCreata.transform.GetComponent<CarController>();
+					aiController.enabled=false;
+					carController.nomePilota="Player";
 				}
 				else
 				{
@@ -446,24 +446,24 @@ public class PistaController : MonoBehaviour {
 
 					autoCreata.tag="AI";
 					
-					ai1=autoCreata.transform.GetComponent<AIController>();
-					cc1=autoCreata.transform.GetComponent<CarController>();
-					ai1.enabled=true;
+					aiController=autoCreata.transform.GetComponent<AIController>();
+					carController=autoCreata.transform.GetComponent<CarController>();
+					aiController.enabled=true;
 										
 					//settaggio casuale aggressività
 					cont=Random.Range(0, 2);
 					
 					if(cont==1)
 					{
-						ai1.aggressivo=true;
+						aiController.aggressivo=true;
 					}
 					else
 					{
-						ai1.aggressivo=false;
+						aiController.aggressivo=false;
 					}
 
 					cont=Random.Range(0, this.listaPiloti.Count);
-					cc1.nomePilota=this.listaPiloti[cont];
+					carController.nomePilota=this.listaPiloti[cont];
 
 				}
 				
@@ -472,31 +472,31 @@ public class PistaController : MonoBehaviour {
 				{
 					if(this.kmhText!=null)
 					{
-						cc1.kmhText=this.kmhText;
+						carController.kmhText=this.kmhText;
 					}
 					if(this.marciaText!=null)
 					{
-						cc1.marciaText=this.marciaText;
+						carController.marciaText=this.marciaText;
 					}
 					if(this.giriText!=null)
 					{
-						cc1.giriText=this.giriText;
+						carController.giriText=this.giriText;
 					}
 					if(this.tempoGiroText!=null)
 					{
-						cc1.tempoGiroText=this.tempoGiroText;
+						carController.tempoGiroText=this.tempoGiroText;
 					}
 					if(this.posizioneText!=null)
 					{
-						cc1.posizioneText=this.posizioneText;
+						carController.posizioneText=this.posizioneText;
 					}
 					if(this.tempoGiroMiglioreGiocatoreText!=null)
 					{
-						cc1.tempoGiroMiglioreGiocatoreText=this.tempoGiroMiglioreGiocatoreText;
+						carController.tempoGiroMiglioreGiocatoreText=this.tempoGiroMiglioreGiocatoreText;
 					}
 					if(this.tempoTotaleText!=null)
 					{
-						cc1.tempoTotaleText=this.tempoTotaleText;
+						carController.tempoTotaleText=this.tempoTotaleText;
 					}					
 				}
 				
