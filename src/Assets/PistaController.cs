@@ -1075,7 +1075,6 @@ public class PistaController : MonoBehaviour {
         int seconds = intTime % 60;
         float fraction = time * 1000;
         fraction = (fraction % 1000);
-        string timeText = System.String.Format("{0:00}:{1:00}:{2:000}", minutes, seconds, fraction);
-        return timeText;
+        return System.String.Format("{0:00}:{1:00}:{2:000}", minutes, seconds, fraction);
     }
 }

@@ -840,7 +840,6 @@ public class CarController : MonoBehaviour
         int seconds = intTime % 60;
         float fraction = time * 1000;
         fraction %= 1000;
-        string aTime = string.Format("{0:00}:{1:00}:{2:000}", minutes, seconds, fraction);
-        return aTime;
+        return string.Format("{0:00}:{1:00}:{2:000}", minutes, seconds, fraction);
     }
 }
